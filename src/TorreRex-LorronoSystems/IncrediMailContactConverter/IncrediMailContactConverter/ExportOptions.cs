@@ -637,7 +637,7 @@ namespace PribeVia
         }
         public string getPSTPath()
         {
-            string PSTPath = FolderPath + @"\" + DestinationStoreName + @".pst";
+            string PSTPath = Path.Combine(FolderPath, DestinationStoreName + @".pst");
             if (File.Exists(PSTPath))
             {
                 string a = DateTime.Now.ToString();
@@ -645,7 +645,7 @@ namespace PribeVia
                 a = a.Replace(@"\", "");
                 a = a.Replace(":", "");
                 a = a.Replace(@" ", "");
-                PSTPath = FolderPath + @"\" + DestinationStoreName + a + @".pst";
+                PSTPath = Path.Combine(FolderPath, DestinationStoreName + a + @".pst");
 
 
             }
@@ -987,7 +987,7 @@ namespace PribeVia
                     MapiContact myContact;
                     try
                     {
-                        string NPath2 = FolderPath + @"\Multiple_VCF_Contacts";
+                        string NPath2 = Path.Combine(FolderPath, @"Multiple_VCF_Contacts");
                         Directory.CreateDirectory(NPath2);
                         int currentRecordCount = 0;
                         if (pbarExportStatus.InvokeRequired)
@@ -1003,7 +1003,7 @@ namespace PribeVia
                         foreach (System.Data.DataRow items in IncrediMailContactTable.Rows)
                         {
                             myContact = GetMapiContact(items);
-                            String saveLocPath2 = NPath2 + @"\" + currentRecordCount.ToString() + @".vcf";
+                            String saveLocPath2 = Path.Combine(NPath2, currentRecordCount.ToString() + @".vcf");
                             myContact.Save(saveLocPath2, ContactSaveFormat.MsgUnicode);
                             if (pbarExportStatus.InvokeRequired)
                             {
@@ -1047,7 +1047,7 @@ namespace PribeVia
 
                     if (cbSaveAsVCards.Checked)
                     {
-                        saveLocPath2 = tempPath + @"\CTemp";
+                        saveLocPath2 = Path.Combine(tempPath, @"CTemp");
                         if (Directory.Exists(saveLocPath2))
                         {
                             try
@@ -1068,7 +1068,7 @@ namespace PribeVia
                     }
                     try
                     {
-                        string NPath2 = FolderPath + @"\Multiple_VCF_Contacts";
+                        string NPath2 = Path.Combine(FolderPath, @"Multiple_VCF_Contacts");
                         if (!cbSaveAsVCards.Checked)
                         {
                             Directory.CreateDirectory(NPath2);
@@ -1090,12 +1090,12 @@ namespace PribeVia
                             myContact = GetMapiContact(items);
                             if (cbSaveAsVCards.Checked)
                             {
-                                saveLocPath2 = tempPath + @"\CTemp";
-                                contactFilePath = saveLocPath2 + @"\" + currentCount.ToString() + currentRecordCount.ToString() + @".vcf";
+                                saveLocPath2 = Path.Combine(tempPath, @"CTemp");
+                                contactFilePath = Path.Combine(saveLocPath2, currentCount.ToString() + currentRecordCount.ToString() + @".vcf");
                             }
                             else
                             {
-                                contactFilePath = NPath2 + @"\" + currentRecordCount.ToString() + @".vcf";
+                                contactFilePath = Path.Combine(NPath2, currentRecordCount.ToString() + @".vcf");
                             }
                             myContact.Save(contactFilePath, ContactSaveFormat.VCard);
                             if (pbarExportStatus.InvokeRequired)
@@ -1132,7 +1132,7 @@ namespace PribeVia
 
                     if (cbSaveAsVCards.Checked)
                     {
-                        moveToFolder(@"*.vcf", saveLocPath2, FolderPath + @"\IncrediMail_Contacts.vcf");
+                        moveToFolder(@"*.vcf", saveLocPath2, Path.Combine(FolderPath, @"IncrediMail_Contacts.vcf"));
                     }
                 }
             }

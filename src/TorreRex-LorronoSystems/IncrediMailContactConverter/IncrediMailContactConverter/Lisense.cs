@@ -1,0 +1,6 @@
+namespace Lorrono
+{
+    public class Lisense
+    {
+    }
+}

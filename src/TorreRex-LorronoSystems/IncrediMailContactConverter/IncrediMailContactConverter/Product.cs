@@ -1,0 +1,7 @@
+namespace Lorrono
+{
+    public class Product
+    {
+        public string pd_title = "IncrediMail Contact Converter";
+    }
+}
