@@ -1878,7 +1878,7 @@ namespace PribeVia
                 {
                     try
                     {
-                        if (messageClass == @"Contact" || messageClass == @"MBX")
+                        if (messageClass == @"IPM.Contact" || messageClass == @"MBX")
                         {
                             createCtctItem(destFolderEWS.Id, myContact);
                         }
@@ -1985,7 +1985,7 @@ namespace PribeVia
                 {
                     service = new ExchangeService();
                     service.Credentials = new WebCredentials(username, password);
-                    service.Url = new Uri("https://ews.example/EWS/Exchange.asmx");
+                    service.Url = new Uri(System.Configuration.ConfigurationManager.AppSettings["EwsUrl"]);
                     new Microsoft.Exchange.WebServices.Data.Mailbox(username);
                     try
                     {
