@@ -119,11 +119,12 @@ namespace Aspose.Email.Mapi
                 return;
             }
             MapiContactPhysicalAddress home = PhysicalAddresses.HomeAddress;
+            MapiContactPhysicalAddress work = PhysicalAddresses.WorkAddress;
             MapiContactTelephonePropertySet phones = Telephones;
             using (MsgKit.Contact msg = new MsgKit.Contact(new MsgKit.Sender("", ""), FullName()))
             {
                 msg.Home = new MsgKit.ContactHome { Address = home.Address, Street = home.Street, City = home.City, State = home.StateOrProvince, PostalCode = home.PostalCode, Country = home.Country, TelephoneNumber = phones.HomeTelephoneNumber, TelephoneNumber2 = phones.Home2TelephoneNumber, FaxNumber = ElectronicAddresses.HomeFax.FaxNumber };
-                msg.Business = new MsgKit.ContactBusiness { TelephoneNumber = phones.BusinessTelephoneNumber, FaxNumber = ElectronicAddresses.BusinessFax.FaxNumber, HomePage = PersonalInfo.BusinessHomePage };
+                msg.Business = new MsgKit.ContactBusiness { Street = work.Street ?? work.Address, City = work.City, State = work.StateOrProvince, PostalCode = work.PostalCode, Country = work.Country, TelephoneNumber = phones.BusinessTelephoneNumber, FaxNumber = ElectronicAddresses.BusinessFax.FaxNumber, HomePage = PersonalInfo.BusinessHomePage };
                 msg.Other = new MsgKit.ContactOther { TelephoneNumber = phones.OtherTelephoneNumber };
                 msg.Assistant = new MsgKit.ContactAssistant { TelephoneNumber = phones.AssistantTelephoneNumber };
                 msg.CompanyMain = new MsgKit.ContactCompanyMain { TelephoneNumber = phones.CompanyMainTelephoneNumber };
@@ -166,7 +167,6 @@ namespace Aspose.Email.Mapi
         internal string ToVCard()
         {
             MapiContactTelephonePropertySet phones = Telephones;
-            MapiContactPhysicalAddress home = PhysicalAddresses.HomeAddress;
             StringBuilder card = new StringBuilder("BEGIN:VCARD\r\nVERSION:3.0\r\n");
             card.Append("FN:" + Escape(FullName()) + "\r\n");
             card.Append("N:" + string.Join(";", new[] { NameInfo.Surname, NameInfo.GivenName, NameInfo.MiddleName, "", "" }.Select(Escape)) + "\r\n");
@@ -185,13 +185,19 @@ namespace Aspose.Email.Mapi
             };
             for (int i = 0; i < typedPhones.GetLength(0); i++)
                 AddField(card, "TEL;TYPE=" + typedPhones[i, 0], typedPhones[i, 1]);
-            string[] adr = { "", "", home.Street ?? home.Address, home.City, home.StateOrProvince, home.PostalCode, home.Country };
-            if (adr.Any(part => !string.IsNullOrEmpty(part)))
-                card.Append("ADR;TYPE=HOME:" + string.Join(";", adr.Select(Escape)) + "\r\n");
+            AddAddress(card, "HOME", PhysicalAddresses.HomeAddress);
+            AddAddress(card, "WORK", PhysicalAddresses.WorkAddress);
             AddField(card, "URL", PersonalInfo.PersonalHomePage);
             AddField(card, "URL;TYPE=WORK", PersonalInfo.BusinessHomePage);
             AddField(card, "NOTE", Body);
             return card.Append("END:VCARD\r\n").ToString();
+        }
+
+        static void AddAddress(StringBuilder card, string type, MapiContactPhysicalAddress address)
+        {
+            string[] adr = { "", "", address.Street ?? address.Address, address.City, address.StateOrProvince, address.PostalCode, address.Country };
+            if (adr.Any(part => !string.IsNullOrEmpty(part)))
+                card.Append("ADR;TYPE=" + type + ":" + string.Join(";", adr.Select(Escape)) + "\r\n");
         }
 
         static void AddField(StringBuilder card, string name, string value)

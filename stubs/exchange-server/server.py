@@ -3,14 +3,17 @@
 
 It speaks exactly the protocol written at the top of stubs/Microsoft.Exchange.WebServices/ExchangeService.cs:
 one HTTPS POST a call, Basic authentication with the one user it is started with (401 otherwise), one XML
-element in and one out. Its mailbox starts with the root "msgfolderroot" holding "inbox". It logs one line a
-request with its RequestServerVersion, and after each change writes the mailbox to a JSON file: each folder
-with its path below the root, its class and its contacts' fields.
+element in and one out. Its mailbox starts as the JSON file holds it, if it exists, else with the root
+"msgfolderroot" holding "inbox". As Exchange does, it refuses a contact in a folder whose class is not
+IPF.Contact (or below it) with 400 ErrorCannotCreateContactInNonContactFolder. It logs one line a request with
+its RequestServerVersion, and after each change writes the mailbox to the JSON file: each folder with its
+path below the root, its class and its contacts' fields.
 """
 import argparse
 import base64
 import itertools
 import json
+import os
 import ssl
 import sys
 import xml.etree.ElementTree as ET
@@ -65,11 +68,17 @@ def create_item(request):
     contact = request.find("Contact")
     if contact is None:
         raise KeyError("Contact")
+    if not (parent["FolderClass"] + ".").startswith("IPF.Contact."):
+        raise Refused("ErrorCannotCreateContactInNonContactFolder")
     item = {"Id": "item%d" % next(ids)}
     item.update((field.get("Name"), field.text or "") for field in contact.findall("Field"))
     parent["Contacts"].append(item)
     save()
     return ET.Element("Item", {"Id": item["Id"]})
+
+
+class Refused(Exception):
+    pass
 
 
 operations = {"FindFolders": find_folders, "GetFolder": get_folder, "CreateFolder": create_folder, "CreateItem": create_item}
@@ -89,10 +98,12 @@ class Handler(BaseHTTPRequestHandler):
             return self.answer(404, ET.tostring(ET.Element("Error", {"NotFound": str(missing)})))
         except ET.ParseError:
             return self.answer(400, b"<Error>Bad request</Error>")
+        except Refused as refusal:
+            return self.answer(400, ET.tostring(ET.Element("Error", {"Code": str(refusal)})), reason=str(refusal))
         self.answer(200, ET.tostring(reply))
 
-    def answer(self, status, body, headers={}):
-        self.send_response(status)
+    def answer(self, status, body, headers={}, reason=None):
+        self.send_response(status, reason)
         for name, value in dict(headers, **{"Content-Type": "text/xml; charset=utf-8", "Content-Length": str(len(body))}).items():
             self.send_header(name, value)
         self.end_headers()
@@ -113,6 +124,10 @@ if __name__ == "__main__":
     options.add_argument("--cert", required=True)
     options.add_argument("--key", required=True)
     args = options.parse_args()
+    if os.path.exists(args.mailbox):
+        with open(args.mailbox) as mailbox:
+            folders = {folder["Id"]: folder for folder in json.load(mailbox)}
+        ids = itertools.count(len(folders) + sum(len(folder["Contacts"]) for folder in folders.values()))
     save()
     server = HTTPServer(("127.0.0.1", args.port), Handler)
     tls = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)

@@ -65,8 +65,9 @@ namespace IncrediMailContactConverter.Tests
             ann.Remove("Id");
             Assert.Equal(new Dictionary<string, object>
             {
-                { "GivenName", "Ann" }, { "Surname", "Lee" }, { "Body", "Likes \"tea\"; and, cake" }, { "FileAsMapping", "SurnameCommaGivenName" },
-                { "EmailAddress1.Name", "ann@example.com" }, { "EmailAddress1.Address", "ann@example.com" }, { "Home.Street", "12 High St, Springfield" },
+                { "DisplayName", "Ann Smith" }, { "GivenName", "Ann" }, { "MiddleName", "Lee" }, { "Surname", "Smith" }, { "Body", "Likes \"tea\"; and, cake" },
+                { "FileAsMapping", "SurnameCommaGivenName" }, { "EmailAddress1.Name", "ann@example.com" }, { "EmailAddress1.Address", "ann@example.com" },
+                { "Business.Street", "12 High St, Springfield" },
                 { "HomePhone", "555-0101" }, { "MobilePhone", "555-0102" }, { "BusinessPhone", "555-0103" }
             }, ann);
         }
@@ -98,6 +99,26 @@ namespace IncrediMailContactConverter.Tests
                 SendToMailbox(ui, server);
                 lock (server.Log)
                     Assert.All(server.Log.ToString().Split('\n').Where(line => line.Contains("POST")), line => Assert.Contains("RequestServerVersion=Exchange2010_SP2", line));
+            }
+        }
+
+        [Fact]
+        public void MailFolderOfTheSameName_RefusesTheContacts_AndSaysSo()
+        {
+            using (Ui ui = new Ui())
+            {
+                File.WriteAllText(Path.Combine(ui.Folder, "mailbox.json"), "[{\"Id\":\"msgfolderroot\",\"ParentId\":null,\"DisplayName\":\"Top\",\"FolderClass\":\"IPF.Note\",\"Contacts\":[]},"
+                    + "{\"Id\":\"mail\",\"ParentId\":\"msgfolderroot\",\"DisplayName\":\"IncrediMailContactPST\\\\Contact\",\"FolderClass\":\"IPF.Note\",\"Contacts\":[]}]");
+                using (ExchangeServer server = new ExchangeServer(ui))
+                {
+                    ui.Get<RadioButton>("rdSingleVCF").Checked = true;
+                    ui.Get<TextBox>("txtEmaiID").Text = "ann@example.com";
+                    ui.Get<TextBox>("txtAppPass").Text = "secret";
+                    ui.Click("btnCreatePSTFile");
+                    ui.WaitFor(() => ui.Get<Button>("btnStartExporting").Enabled);
+                    Assert.Equal(Enumerable.Repeat("The Exchange server answered 400 ErrorCannotCreateContactInNonContactFolder", 10), ui.Messages);
+                    Assert.Empty(server.Contacts(ContactFolder));
+                }
             }
         }
 

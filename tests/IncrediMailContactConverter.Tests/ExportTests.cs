@@ -12,9 +12,9 @@ namespace IncrediMailContactConverter.Tests
 {
     public class ExportTests
     {
-        const string AnnVCard = "BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Ann Lee\r\nN:Lee;Ann;;;\r\nEMAIL;TYPE=INTERNET:ann@example.com\r\n"
+        const string AnnVCard = "BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Ann Smith\r\nN:Smith;Ann;Lee;;\r\nEMAIL;TYPE=INTERNET:ann@example.com\r\n"
             + "TEL;TYPE=HOME,VOICE:555-0101\r\nTEL;TYPE=CELL,VOICE:555-0102\r\nTEL;TYPE=WORK,VOICE:555-0103\r\n"
-            + "ADR;TYPE=HOME:;;12 High St\\, Springfield;;;;\r\nURL:http://ann.example\r\nNOTE:Likes \"tea\"\\; and\\, cake\r\nEND:VCARD\r\n";
+            + "ADR;TYPE=WORK:;;12 High St\\, Springfield;;;;\r\nURL:http://ann.example\r\nNOTE:Likes \"tea\"\\; and\\, cake\r\nEND:VCARD\r\n";
 
         static int Count(string text, string part)
         {
@@ -83,7 +83,7 @@ namespace IncrediMailContactConverter.Tests
                 ui.Export();
                 string text = File.ReadAllText(Path.Combine(ui.Folder, "IncrediMail_Contacts.pst"));
                 Assert.StartsWith("Aspose.Email stand-in PST (text), store: IncrediMail_Contacts\r\n", text);
-                string contactFolder = text.Substring(text.IndexOf("FOLDER IncrediMailContactPST\\Contact [Contact]\r\n"));
+                string contactFolder = text.Substring(text.IndexOf("FOLDER IncrediMailContactPST\\Contact [IPF.Contact]\r\n"));
                 Assert.StartsWith(AnnVCard, contactFolder.Substring(contactFolder.IndexOf("\r\n") + 2));
                 Assert.Equal(10, Count(contactFolder, "BEGIN:VCARD"));
 
@@ -100,14 +100,14 @@ namespace IncrediMailContactConverter.Tests
                 ui.Get<RadioButton>("rdPST").Checked = true;
                 ui.Export();
                 string folder = Path.Combine(ui.Folder, "Multiple_VCF_Contacts");
-                Assert.Equal(Enumerable.Range(0, 10).Select(i => i + ".vcf").OrderBy(f => f), Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
-                using (MsgReader.Outlook.Storage.Message msg = new MsgReader.Outlook.Storage.Message(Path.Combine(folder, "0.vcf")))
+                Assert.Equal(Enumerable.Range(0, 10).Select(i => i + ".msg").OrderBy(f => f), Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
+                using (MsgReader.Outlook.Storage.Message msg = new MsgReader.Outlook.Storage.Message(Path.Combine(folder, "0.msg")))
                 {
                     MsgReader.Outlook.Storage.Contact ann = msg.Contact;
                     Assert.Equal(MsgReader.Outlook.MessageType.Contact, msg.Type);
-                    Assert.Equal(new[] { "Ann Lee", "Ann", "Lee", "ann@example.com" }, new[] { ann.DisplayName, ann.GivenName, ann.SurName, ann.Email1EmailAddress });
+                    Assert.Equal(new[] { "Ann Smith", "Ann", "Lee", "Smith", "ann@example.com" }, new[] { ann.DisplayName, ann.GivenName, ann.MiddleName, ann.SurName, ann.Email1EmailAddress });
                     Assert.Equal(new[] { "555-0101", "555-0102", "555-0103" }, new[] { ann.HomeTelephoneNumber, ann.CellularTelephoneNumber, ann.BusinessTelephoneNumber });
-                    Assert.Equal("12 High St, Springfield", ann.HomeAddress);
+                    Assert.Equal(new[] { "12 High St, Springfield", null }, new[] { ann.BusinessAddressStreet, ann.HomeAddress });
                     Assert.Equal("Likes \"tea\"; and, cake", msg.BodyText.Trim());
                 }
             }
@@ -123,7 +123,7 @@ namespace IncrediMailContactConverter.Tests
                 string folder = Path.Combine(ui.Folder, "Multiple_VCF_Contacts");
                 Assert.Equal(10, Directory.GetFiles(folder).Length);
                 Assert.Equal(AnnVCard, File.ReadAllText(Path.Combine(folder, "0.vcf")));
-                Assert.Equal("BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Bob\r\nN:;Bob;;;\r\nEMAIL;TYPE=INTERNET:bob@example.com\r\nTEL;TYPE=HOME,VOICE:555-0201\r\n"
+                Assert.Equal("BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Bob Jones\r\nN:Jones;Bob;;;\r\nEMAIL;TYPE=INTERNET:bob@example.com\r\nTEL;TYPE=HOME,VOICE:555-0201\r\n"
                     + "NOTE:line one\\nline two\r\nEND:VCARD\r\n", File.ReadAllText(Path.Combine(folder, "1.vcf")));
             }
         }

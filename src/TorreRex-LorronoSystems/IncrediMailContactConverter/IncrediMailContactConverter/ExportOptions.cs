@@ -750,7 +750,7 @@ namespace PribeVia
                                     DefaultFolderType = @"Contact";
                                 }
                             }
-                            folder = folder.AddSubFolder(strdir, DefaultFolderType);
+                            folder = folder.AddSubFolder(strdir, @"IPF." + DefaultFolderType);
                         }
                     }
                     catch
@@ -874,7 +874,7 @@ namespace PribeVia
                     else if (colName == "lastname")
                     {
                         lastname = colValue;
-                        myContact.NameInfo.DisplayName = lastname;
+                        myContact.NameInfo.DisplayName = (firstname + " " + lastname).Trim();
                     }
                     else if (colName == "email01")
                     {
@@ -892,7 +892,7 @@ namespace PribeVia
                     }
                     else if (colName == "businessaddress")
                     {
-                        myContact.PhysicalAddresses.HomeAddress.Address = colValue;
+                        myContact.PhysicalAddresses.WorkAddress.Address = colValue;
                     }
                     else if (colName == "homephone01")
                     {
@@ -918,7 +918,7 @@ namespace PribeVia
                     }
                 }
             }
-            myContact.NameInfo = new MapiContactNamePropertySet(firstname, middlename, surname);
+            myContact.NameInfo.Surname = lastname;
             return myContact;
         }
 
@@ -1003,7 +1003,7 @@ namespace PribeVia
                         foreach (System.Data.DataRow items in IncrediMailContactTable.Rows)
                         {
                             myContact = GetMapiContact(items);
-                            String saveLocPath2 = Path.Combine(NPath2, currentRecordCount.ToString() + @".vcf");
+                            String saveLocPath2 = Path.Combine(NPath2, currentRecordCount.ToString() + @".msg");
                             myContact.Save(saveLocPath2, ContactSaveFormat.MsgUnicode);
                             if (pbarExportStatus.InvokeRequired)
                             {
@@ -1345,7 +1345,7 @@ namespace PribeVia
                                 }
                                 Microsoft.Exchange.WebServices.Data.Folder folder = new Microsoft.Exchange.WebServices.Data.Folder(service);
                                 folder.DisplayName = dir;
-                                folder.FolderClass = mbFolderType;
+                                folder.FolderClass = "IPF." + mbFolderType;
                                 folder.Save(inboxFolderId.Id);
                                 inboxFolderId = folder;
                             }
@@ -1460,7 +1460,7 @@ namespace PribeVia
 
                     if (!string.IsNullOrEmpty(subject))
                     {
-                        contactItem.Surname = subject;
+                        contactItem.JobTitle = subject;
                     }
 
                     string assistant = myContact.ProfessionalInfo.Assistant;
@@ -1860,7 +1860,7 @@ namespace PribeVia
                 }
                 catch (Exception)
                 {
-
+                    throw;
                 }
 
             }
