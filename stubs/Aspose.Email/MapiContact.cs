@@ -124,6 +124,7 @@ namespace Aspose.Email.Mapi
             using (MsgKit.Contact msg = new MsgKit.Contact(new MsgKit.Sender("", ""), FullName()))
             {
                 msg.Home = new MsgKit.ContactHome { Address = home.Address, Street = home.Street, City = home.City, State = home.StateOrProvince, PostalCode = home.PostalCode, Country = home.Country, TelephoneNumber = phones.HomeTelephoneNumber, TelephoneNumber2 = phones.Home2TelephoneNumber, FaxNumber = ElectronicAddresses.HomeFax.FaxNumber };
+                // MsgKit writes no business Address, so the one-line work address goes in as its street.
                 msg.Business = new MsgKit.ContactBusiness { Street = work.Street ?? work.Address, City = work.City, State = work.StateOrProvince, PostalCode = work.PostalCode, Country = work.Country, TelephoneNumber = phones.BusinessTelephoneNumber, FaxNumber = ElectronicAddresses.BusinessFax.FaxNumber, HomePage = PersonalInfo.BusinessHomePage };
                 msg.Other = new MsgKit.ContactOther { TelephoneNumber = phones.OtherTelephoneNumber };
                 msg.Assistant = new MsgKit.ContactAssistant { TelephoneNumber = phones.AssistantTelephoneNumber };
