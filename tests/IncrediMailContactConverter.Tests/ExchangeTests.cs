@@ -58,7 +58,7 @@ namespace IncrediMailContactConverter.Tests
             ui.Click("btnCreatePSTFile");
             ui.WaitFor(() => ui.Get<Button>("btnStartExporting").Enabled);
             Assert.Empty(ui.Messages);
-            Assert.Equal("Credentials are ok", ui.Get<Label>("label4").Text);
+            Assert.Equal("Credentials are ok", ui.Get<Label>("lblCredentialStatus").Text);
             Dictionary<string, object>[] contacts = server.Contacts(ContactFolder);
             Assert.Equal(10, contacts.Length);
             Dictionary<string, object> ann = contacts[0];
@@ -79,7 +79,7 @@ namespace IncrediMailContactConverter.Tests
             using (ExchangeServer server = new ExchangeServer(ui))
             {
                 ui.Get<RadioButton>("rdSingleVCF").Checked = true;
-                ui.Get<TextBox>("txtEmaiID").Text = "ann@example.com";
+                ui.Get<TextBox>("txtEmailID").Text = "ann@example.com";
                 ui.Get<TextBox>("txtAppPass").Text = "secret";
                 SendToMailbox(ui, server);
             }
@@ -92,9 +92,9 @@ namespace IncrediMailContactConverter.Tests
             using (ExchangeServer server = new ExchangeServer(ui))
             {
                 ui.Get<RadioButton>("rdMultipleVCF").Checked = true;
-                ui.Get<TextBox>("txtIMAPFolder").Text = ExchangeServer.Host;
-                ui.Get<ComboBox>("cbFolderType").SelectedItem = "Exchange2010_SP2";
-                ui.Get<TextBox>("txtEmaiID").Text = "ann@example.com";
+                ui.Get<TextBox>("txtServer").Text = ExchangeServer.Host;
+                ui.Get<ComboBox>("cbExchangeVersion").SelectedItem = "Exchange2010_SP2";
+                ui.Get<TextBox>("txtEmailID").Text = "ann@example.com";
                 ui.Get<TextBox>("txtAppPass").Text = "secret";
                 SendToMailbox(ui, server);
                 lock (server.Log)
@@ -112,7 +112,7 @@ namespace IncrediMailContactConverter.Tests
                 using (ExchangeServer server = new ExchangeServer(ui))
                 {
                     ui.Get<RadioButton>("rdSingleVCF").Checked = true;
-                    ui.Get<TextBox>("txtEmaiID").Text = "ann@example.com";
+                    ui.Get<TextBox>("txtEmailID").Text = "ann@example.com";
                     ui.Get<TextBox>("txtAppPass").Text = "secret";
                     ui.Click("btnCreatePSTFile");
                     ui.WaitFor(() => ui.Get<Button>("btnStartExporting").Enabled);
@@ -129,11 +129,11 @@ namespace IncrediMailContactConverter.Tests
             using (ExchangeServer server = new ExchangeServer(ui))
             {
                 ui.Get<RadioButton>("rdSingleVCF").Checked = true;
-                ui.Get<TextBox>("txtEmaiID").Text = "ann@example.com";
+                ui.Get<TextBox>("txtEmailID").Text = "ann@example.com";
                 ui.Get<TextBox>("txtAppPass").Text = "wrong";
                 ui.Click("btnCreatePSTFile");
                 Assert.Equal(new[] { "The Exchange server answered 401 Unauthorized", "Unable to connect due to following reason:, please go to FAQ section and try again." }, ui.Messages);
-                Assert.Equal("for gmail.com", ui.Get<Label>("label4").Text);
+                Assert.Equal("for gmail.com", ui.Get<Label>("lblCredentialStatus").Text);
                 Assert.Null(server.Contacts(ContactFolder));
             }
         }
@@ -145,7 +145,7 @@ namespace IncrediMailContactConverter.Tests
             {
                 ui.Get<RadioButton>("rdSingleVCF").Checked = true;
                 ui.Click("btnCreatePSTFile");
-                ui.Get<TextBox>("txtEmaiID").Text = "ann at example.com";
+                ui.Get<TextBox>("txtEmailID").Text = "ann at example.com";
                 ui.Get<TextBox>("txtAppPass").Text = "secret";
                 ui.Click("btnCreatePSTFile");
                 ui.Get<RadioButton>("rdMultipleVCF").Checked = true;

@@ -97,7 +97,7 @@ namespace IncrediMailContactConverter.Tests
         {
             using (Ui ui = new Ui())
             {
-                ui.Get<RadioButton>("rdPST").Checked = true;
+                ui.Get<RadioButton>("rdCsvExcel").Checked = true;
                 ui.Export();
                 string folder = Path.Combine(ui.Folder, "Multiple_VCF_Contacts");
                 Assert.Equal(Enumerable.Range(0, 10).Select(i => i + ".msg").OrderBy(f => f), Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
@@ -118,7 +118,7 @@ namespace IncrediMailContactConverter.Tests
         {
             using (Ui ui = new Ui())
             {
-                ui.Get<RadioButton>("rdCSV").Checked = true;
+                ui.Get<RadioButton>("rdAppleVcf").Checked = true;
                 ui.Export();
                 string folder = Path.Combine(ui.Folder, "Multiple_VCF_Contacts");
                 Assert.Equal(10, Directory.GetFiles(folder).Length);
@@ -133,7 +133,7 @@ namespace IncrediMailContactConverter.Tests
         {
             using (Ui ui = new Ui())
             {
-                ui.Get<RadioButton>("rdCSV").Checked = true;
+                ui.Get<RadioButton>("rdAppleVcf").Checked = true;
                 ui.Get<CheckBox>("cbSaveAsVCards").Checked = true;
                 ui.Export();
                 string merged = File.ReadAllText(Path.Combine(ui.Folder, "IncrediMail_Contacts.vcf"));

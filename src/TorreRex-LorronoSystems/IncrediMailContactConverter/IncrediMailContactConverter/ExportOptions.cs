@@ -37,9 +37,9 @@ namespace PribeVia
             lblOptionExport = new Label();
             tblDataFields = new TableLayoutPanel();
             rdSingleVCF = new RadioButton();
-            rdHtml = new RadioButton();
-            rdCSV = new RadioButton();
-            rdPST = new RadioButton();
+            rdOutlookPst = new RadioButton();
+            rdAppleVcf = new RadioButton();
+            rdCsvExcel = new RadioButton();
             cbSaveAsVCards = new CheckBox();
             rdMultipleVCF = new RadioButton();
             grpProgress = new GroupBox();
@@ -47,14 +47,14 @@ namespace PribeVia
             lblExportStatus = new Label();
             lblIfPSTOption = new Label();
             grpIfPST = new GroupBox();
-            label4 = new Label();
+            lblCredentialStatus = new Label();
             label3 = new Label();
             lblIfIMAPFolder = new Label();
-            cbFolderType = new ComboBox();
-            txtIMAPFolder = new TextBox();
+            cbExchangeVersion = new ComboBox();
+            txtServer = new TextBox();
             lblServer = new Label();
             txtAppPass = new TextBox();
-            txtEmaiID = new TextBox();
+            txtEmailID = new TextBox();
             label2 = new Label();
             lblUserName = new Label();
             btnCreatePSTFile = new Button();
@@ -122,9 +122,9 @@ namespace PribeVia
             tblDataFields.ColumnStyles.Add(new ColumnStyle(System.Windows.Forms.SizeType.Percent, 42.711f));
             tblDataFields.ColumnStyles.Add(new ColumnStyle(System.Windows.Forms.SizeType.Percent, 57.289f));
             tblDataFields.Controls.Add(rdSingleVCF, 0, 2);
-            tblDataFields.Controls.Add(rdHtml, 0, 0);
-            tblDataFields.Controls.Add(rdCSV, 0, 1);
-            tblDataFields.Controls.Add(rdPST, 1, 0);
+            tblDataFields.Controls.Add(rdOutlookPst, 0, 0);
+            tblDataFields.Controls.Add(rdAppleVcf, 0, 1);
+            tblDataFields.Controls.Add(rdCsvExcel, 1, 0);
             tblDataFields.Controls.Add(cbSaveAsVCards, 1, 1);
             tblDataFields.Controls.Add(rdMultipleVCF, 1, 2);
             tblDataFields.ForeColor = System.Drawing.Color.FromArgb(64, 64, 64);
@@ -150,43 +150,43 @@ namespace PribeVia
             rdSingleVCF.UseVisualStyleBackColor = true;
             rdSingleVCF.CheckedChanged += new System.EventHandler(rdSingleVCF_CheckedChanged);
             // 
-            // rdHtml
+            // rdOutlookPst
             // 
-            rdHtml.AutoSize = true;
-            rdHtml.Checked = true;
-            rdHtml.ForeColor = System.Drawing.Color.FromArgb(64, 64, 64);
-            rdHtml.Location = new System.Drawing.Point(5, 5);
-            rdHtml.Name = "rdHtml";
-            rdHtml.Size = new System.Drawing.Size(90, 17);
-            rdHtml.TabIndex = 0;
-            rdHtml.TabStop = true;
-            rdHtml.Text = "Outlook (.pst)";
-            rdHtml.UseVisualStyleBackColor = true;
-            rdHtml.CheckedChanged += new System.EventHandler(rdHtml_CheckedChanged);
+            rdOutlookPst.AutoSize = true;
+            rdOutlookPst.Checked = true;
+            rdOutlookPst.ForeColor = System.Drawing.Color.FromArgb(64, 64, 64);
+            rdOutlookPst.Location = new System.Drawing.Point(5, 5);
+            rdOutlookPst.Name = "rdOutlookPst";
+            rdOutlookPst.Size = new System.Drawing.Size(90, 17);
+            rdOutlookPst.TabIndex = 0;
+            rdOutlookPst.TabStop = true;
+            rdOutlookPst.Text = "Outlook (.pst)";
+            rdOutlookPst.UseVisualStyleBackColor = true;
+            rdOutlookPst.CheckedChanged += new System.EventHandler(rdOutlookPst_CheckedChanged);
             // 
-            // rdCSV
+            // rdAppleVcf
             // 
-            rdCSV.AutoSize = true;
-            rdCSV.ForeColor = System.Drawing.Color.FromArgb(64, 64, 64);
-            rdCSV.Location = new System.Drawing.Point(5, 32);
-            rdCSV.Name = "rdCSV";
-            rdCSV.Size = new System.Drawing.Size(93, 17);
-            rdCSV.TabIndex = 9;
-            rdCSV.Text = "Apple VCF(s)";
-            rdCSV.UseVisualStyleBackColor = true;
-            rdCSV.CheckedChanged += new System.EventHandler(rdCSV_CheckedChanged);
+            rdAppleVcf.AutoSize = true;
+            rdAppleVcf.ForeColor = System.Drawing.Color.FromArgb(64, 64, 64);
+            rdAppleVcf.Location = new System.Drawing.Point(5, 32);
+            rdAppleVcf.Name = "rdAppleVcf";
+            rdAppleVcf.Size = new System.Drawing.Size(93, 17);
+            rdAppleVcf.TabIndex = 9;
+            rdAppleVcf.Text = "Apple VCF(s)";
+            rdAppleVcf.UseVisualStyleBackColor = true;
+            rdAppleVcf.CheckedChanged += new System.EventHandler(rdAppleVcf_CheckedChanged);
             // 
-            // rdPST
+            // rdCsvExcel
             // 
-            rdPST.AutoSize = true;
-            rdPST.ForeColor = System.Drawing.Color.FromArgb(64, 64, 64);
-            rdPST.Location = new System.Drawing.Point(179, 5);
-            rdPST.Name = "rdPST";
-            rdPST.Size = new System.Drawing.Size(93, 17);
-            rdPST.TabIndex = 2;
-            rdPST.Text = "CSV (Excel)";
-            rdPST.UseVisualStyleBackColor = true;
-            rdPST.CheckedChanged += new System.EventHandler(rdPST_CheckedChanged);
+            rdCsvExcel.AutoSize = true;
+            rdCsvExcel.ForeColor = System.Drawing.Color.FromArgb(64, 64, 64);
+            rdCsvExcel.Location = new System.Drawing.Point(179, 5);
+            rdCsvExcel.Name = "rdCsvExcel";
+            rdCsvExcel.Size = new System.Drawing.Size(93, 17);
+            rdCsvExcel.TabIndex = 2;
+            rdCsvExcel.Text = "CSV (Excel)";
+            rdCsvExcel.UseVisualStyleBackColor = true;
+            rdCsvExcel.CheckedChanged += new System.EventHandler(rdCsvExcel_CheckedChanged);
             // 
             // cbSaveAsVCards
             // 
@@ -248,14 +248,14 @@ namespace PribeVia
             // 
             // grpIfPST
             // 
-            grpIfPST.Controls.Add(label4);
+            grpIfPST.Controls.Add(lblCredentialStatus);
             grpIfPST.Controls.Add(label3);
             grpIfPST.Controls.Add(lblIfIMAPFolder);
-            grpIfPST.Controls.Add(cbFolderType);
-            grpIfPST.Controls.Add(txtIMAPFolder);
+            grpIfPST.Controls.Add(cbExchangeVersion);
+            grpIfPST.Controls.Add(txtServer);
             grpIfPST.Controls.Add(lblServer);
             grpIfPST.Controls.Add(txtAppPass);
-            grpIfPST.Controls.Add(txtEmaiID);
+            grpIfPST.Controls.Add(txtEmailID);
             grpIfPST.Controls.Add(label2);
             grpIfPST.Controls.Add(lblUserName);
             grpIfPST.Controls.Add(btnCreatePSTFile);
@@ -268,16 +268,16 @@ namespace PribeVia
             grpIfPST.Text = "If \"PST to Exchange Server\" in use";
             grpIfPST.Enter += new System.EventHandler(grpIfPST_Enter);
             // 
-            // label4
+            // lblCredentialStatus
             // 
-            label4.AutoSize = true;
-            label4.Font = new System.Drawing.Font("Microsoft Sans Serif", 10.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
-            label4.ForeColor = System.Drawing.Color.Green;
-            label4.Location = new System.Drawing.Point(139, 139);
-            label4.Name = "label4";
-            label4.Size = new System.Drawing.Size(79, 13);
-            label4.TabIndex = 24;
-            label4.Text = "for gmail.com";
+            lblCredentialStatus.AutoSize = true;
+            lblCredentialStatus.Font = new System.Drawing.Font("Microsoft Sans Serif", 10.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
+            lblCredentialStatus.ForeColor = System.Drawing.Color.Green;
+            lblCredentialStatus.Location = new System.Drawing.Point(139, 139);
+            lblCredentialStatus.Name = "lblCredentialStatus";
+            lblCredentialStatus.Size = new System.Drawing.Size(79, 13);
+            lblCredentialStatus.TabIndex = 24;
+            lblCredentialStatus.Text = "for gmail.com";
             // 
             // label3
             // 
@@ -302,24 +302,24 @@ namespace PribeVia
             lblIfIMAPFolder.TabIndex = 22;
             lblIfIMAPFolder.Text = "If IMAP folder In use";
             // 
-            // cbFolderType
+            // cbExchangeVersion
             // 
-            cbFolderType.DropDownStyle = ComboBoxStyle.DropDownList;
-            cbFolderType.Enabled = false;
-            cbFolderType.FormattingEnabled = true;
-            cbFolderType.Items.AddRange(new object[] { "Exchange2007_SP1", "Exchange2010", "Exchange2010_SP1", "Exchange2010_SP2", "Exchange2013", "Exchange2013_SP1" });
-            cbFolderType.Location = new System.Drawing.Point(142, 52);
-            cbFolderType.Name = "cbFolderType";
-            cbFolderType.Size = new System.Drawing.Size(254, 21);
-            cbFolderType.TabIndex = 21;
+            cbExchangeVersion.DropDownStyle = ComboBoxStyle.DropDownList;
+            cbExchangeVersion.Enabled = false;
+            cbExchangeVersion.FormattingEnabled = true;
+            cbExchangeVersion.Items.AddRange(new object[] { "Exchange2007_SP1", "Exchange2010", "Exchange2010_SP1", "Exchange2010_SP2", "Exchange2013", "Exchange2013_SP1" });
+            cbExchangeVersion.Location = new System.Drawing.Point(142, 52);
+            cbExchangeVersion.Name = "cbExchangeVersion";
+            cbExchangeVersion.Size = new System.Drawing.Size(254, 21);
+            cbExchangeVersion.TabIndex = 21;
             // 
-            // txtIMAPFolder
+            // txtServer
             // 
-            txtIMAPFolder.Enabled = false;
-            txtIMAPFolder.Location = new System.Drawing.Point(142, 28);
-            txtIMAPFolder.Name = "txtIMAPFolder";
-            txtIMAPFolder.Size = new System.Drawing.Size(254, 20);
-            txtIMAPFolder.TabIndex = 20;
+            txtServer.Enabled = false;
+            txtServer.Location = new System.Drawing.Point(142, 28);
+            txtServer.Name = "txtServer";
+            txtServer.Size = new System.Drawing.Size(254, 20);
+            txtServer.TabIndex = 20;
             // 
             // lblServer
             // 
@@ -341,12 +341,12 @@ namespace PribeVia
             txtAppPass.TabIndex = 18;
             txtAppPass.UseSystemPasswordChar = true;
             // 
-            // txtEmaiID
+            // txtEmailID
             // 
-            txtEmaiID.Location = new System.Drawing.Point(142, 79);
-            txtEmaiID.Name = "txtEmaiID";
-            txtEmaiID.Size = new System.Drawing.Size(254, 20);
-            txtEmaiID.TabIndex = 17;
+            txtEmailID.Location = new System.Drawing.Point(142, 79);
+            txtEmailID.Name = "txtEmailID";
+            txtEmailID.Size = new System.Drawing.Size(254, 20);
+            txtEmailID.TabIndex = 17;
             // 
             // label2
             // 
@@ -450,9 +450,9 @@ namespace PribeVia
         private System.Windows.Forms.Label lblOptionExport;
         private System.Windows.Forms.TableLayoutPanel tblDataFields;
         private System.Windows.Forms.RadioButton rdSingleVCF;
-        private System.Windows.Forms.RadioButton rdHtml;
-        private System.Windows.Forms.RadioButton rdCSV;
-        private System.Windows.Forms.RadioButton rdPST;
+        private System.Windows.Forms.RadioButton rdOutlookPst;
+        private System.Windows.Forms.RadioButton rdAppleVcf;
+        private System.Windows.Forms.RadioButton rdCsvExcel;
         private System.Windows.Forms.GroupBox grpProgress;
         private System.Windows.Forms.ProgressBar pbarExportStatus;
         private System.Windows.Forms.Label lblExportStatus;
@@ -462,16 +462,16 @@ namespace PribeVia
         private System.Windows.Forms.Button btnCancel;
         private System.Windows.Forms.CheckBox cbSaveAsVCards;
         private System.Windows.Forms.RadioButton rdMultipleVCF;
-        private System.Windows.Forms.ComboBox cbFolderType;
-        private System.Windows.Forms.TextBox txtIMAPFolder;
+        private System.Windows.Forms.ComboBox cbExchangeVersion;
+        private System.Windows.Forms.TextBox txtServer;
         private System.Windows.Forms.Label lblServer;
         private System.Windows.Forms.TextBox txtAppPass;
-        private System.Windows.Forms.TextBox txtEmaiID;
+        private System.Windows.Forms.TextBox txtEmailID;
         private System.Windows.Forms.Label label2;
         private System.Windows.Forms.Label lblUserName;
         private System.Windows.Forms.Label lblIfIMAPFolder;
         private System.Windows.Forms.Button btnCreatePSTFile;
-        private System.Windows.Forms.Label label4;
+        private System.Windows.Forms.Label lblCredentialStatus;
         private System.Windows.Forms.Label label3;
         private Microsoft.Exchange.WebServices.Data.Folder destFolderEWS;
         private Aspose.Email.Storage.Pst.FolderInfo folderInfo;
@@ -547,18 +547,18 @@ namespace PribeVia
             exportOption = @"SVCF";
         }
         #region IncrediMail
-        private void rdHtml_CheckedChanged(object sender, EventArgs e)
+        private void rdOutlookPst_CheckedChanged(object sender, EventArgs e)
         {
             exportOption = @"SVCF";
         }
-        private void rdPST_CheckedChanged(object sender, EventArgs e)
+        private void rdCsvExcel_CheckedChanged(object sender, EventArgs e)
         {
             exportOption = @"SMCF";
         }
-        private void rdCSV_CheckedChanged(object sender, EventArgs e)
+        private void rdAppleVcf_CheckedChanged(object sender, EventArgs e)
         {
             exportOption = @"CSV";
-            if (rdCSV.Checked)
+            if (rdAppleVcf.Checked)
             {
                 cbSaveAsVCards.Enabled = true;
             }
@@ -1203,17 +1203,17 @@ namespace PribeVia
             if (rdSingleVCF.Checked)
             {
                 lblServer.Enabled = false;
-                txtIMAPFolder.Enabled = false;
+                txtServer.Enabled = false;
                 lblIfIMAPFolder.Enabled = false;
-                cbFolderType.Enabled = false;
+                cbExchangeVersion.Enabled = false;
                 ewsMode = @"EWS";
             }
             else
             {
                 lblServer.Enabled = true;
-                txtIMAPFolder.Enabled = true;
+                txtServer.Enabled = true;
                 lblIfIMAPFolder.Enabled = true;
-                cbFolderType.Enabled = true;
+                cbExchangeVersion.Enabled = true;
             }
 
         }
@@ -1236,17 +1236,17 @@ namespace PribeVia
             if (rdMultipleVCF.Checked)
             {
                 lblServer.Enabled = true;
-                txtIMAPFolder.Enabled = true;
+                txtServer.Enabled = true;
                 lblIfIMAPFolder.Enabled = true;
-                cbFolderType.Enabled = true;
+                cbExchangeVersion.Enabled = true;
                 ewsMode = @"MBX";
             }
             else
             {
                 lblServer.Enabled = false;
-                txtIMAPFolder.Enabled = false;
+                txtServer.Enabled = false;
                 lblIfIMAPFolder.Enabled = false;
-                cbFolderType.Enabled = false;
+                cbExchangeVersion.Enabled = false;
             }
         }
 
@@ -2085,10 +2085,10 @@ namespace PribeVia
         {
             if (ewsMode == "EWS")
             {
-                if (string.IsNullOrEmpty(txtEmaiID.Text))
+                if (string.IsNullOrEmpty(txtEmailID.Text))
                 {
                     MessageBox.Show("Please enter email Id", Product.pd_title);
-                    txtEmaiID.Focus();
+                    txtEmailID.Focus();
                     return;
                 }
                 else if (string.IsNullOrEmpty(txtAppPass.Text))
@@ -2099,18 +2099,18 @@ namespace PribeVia
                 }
                 else
                 {
-                    if (!IsValidMailAddress(txtEmaiID.Text))
+                    if (!IsValidMailAddress(txtEmailID.Text))
                     {
                         MessageBox.Show("Please enter valid email Id", Product.pd_title);
-                        txtEmaiID.Focus();
+                        txtEmailID.Focus();
                         return;
                     }
-                    label4.Visible = true;
-                    label4.Text = "Checking Credentials...";
-                    connectEWSAfterTest(txtEmaiID.Text, txtAppPass.Text, cbFolderType.Text, "");
+                    lblCredentialStatus.Visible = true;
+                    lblCredentialStatus.Text = "Checking Credentials...";
+                    connectEWSAfterTest(txtEmailID.Text, txtAppPass.Text, cbExchangeVersion.Text, "");
                     if (bStatus)
                     {
-                        label4.Text = "Credentials are ok";
+                        lblCredentialStatus.Text = "Credentials are ok";
                         grpOutLoc.Enabled = false;
                         try
                         {
@@ -2125,29 +2125,29 @@ namespace PribeVia
                     }
                     else
                     {
-                        label4.Text = "for gmail.com";
+                        lblCredentialStatus.Text = "for gmail.com";
                         MessageBox.Show("Unable to connect due to following reason:" + error + @", please go to FAQ section and try again.", Product.pd_title);
                     }
                 }
             }
             else
             {
-                if (string.IsNullOrEmpty(txtIMAPFolder.Text))
+                if (string.IsNullOrEmpty(txtServer.Text))
                 {
                     MessageBox.Show(this, "Please enter folder path", "Required Field", MessageBoxButtons.OK);
-                    txtIMAPFolder.Focus();
+                    txtServer.Focus();
                     return;
                 }
-                else if (string.IsNullOrEmpty(cbFolderType.Text))
+                else if (string.IsNullOrEmpty(cbExchangeVersion.Text))
                 {
                     MessageBox.Show("Please choose export folder type", Product.pd_title);
-                    cbFolderType.Focus();
+                    cbExchangeVersion.Focus();
                     return;
                 }
-                else if (string.IsNullOrEmpty(txtEmaiID.Text))
+                else if (string.IsNullOrEmpty(txtEmailID.Text))
                 {
                     MessageBox.Show("Please enter user credentials", Product.pd_title);
-                    txtEmaiID.Focus();
+                    txtEmailID.Focus();
                     return;
                 }
                 else if (string.IsNullOrEmpty(txtAppPass.Text))
@@ -2158,11 +2158,11 @@ namespace PribeVia
                 }
                 else
                 {
-                    label4.Text = "Checking Credentials...";
-                    connectEWSAfterTest(txtEmaiID.Text, txtAppPass.Text, cbFolderType.Text, txtIMAPFolder.Text);
+                    lblCredentialStatus.Text = "Checking Credentials...";
+                    connectEWSAfterTest(txtEmailID.Text, txtAppPass.Text, cbExchangeVersion.Text, txtServer.Text);
                     if (bStatus)
                     {
-                        label4.Text = "Credentials are ok";
+                        lblCredentialStatus.Text = "Credentials are ok";
                         grpOutLoc.Enabled = false;
                         try
                         {
@@ -2177,7 +2177,7 @@ namespace PribeVia
                     }
                     else
                     {
-                        label4.Text = "for gmail.com";
+                        lblCredentialStatus.Text = "for gmail.com";
                         MessageBox.Show("Unable to connect due to following reason:" + error + @", please go to FAQ section and try again.", Product.pd_title);
                     }
                 }
