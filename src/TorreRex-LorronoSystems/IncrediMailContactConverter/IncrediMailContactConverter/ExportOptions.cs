@@ -430,7 +430,7 @@ namespace PribeVia
             MaximizeBox = false;
             Name = "ExportOptions";
             Text = "Export Option";
-            Load += new System.EventHandler(Export_Options_Load);
+            Load += new System.EventHandler(ExportOptions_Load);
             grpOutLoc.ResumeLayout(false);
             grpOutLoc.PerformLayout();
             tblDataFields.ResumeLayout(false);
@@ -539,7 +539,7 @@ namespace PribeVia
             }
         }
 
-        private void Export_Options_Load(object sender, EventArgs e)
+        private void ExportOptions_Load(object sender, EventArgs e)
         {
             isSaveLoc = false;
             cbSaveAsVCards.Enabled = false;
@@ -663,7 +663,7 @@ namespace PribeVia
             }
         }
 
-        string CreatedFolderType(string folderPath, String strMBType)
+        string CreatePstFolderPath(string folderPath, String strMBType)
         {
             string[] directories = folderPath.Split(Path.DirectorySeparatorChar);
             string DefaultFolderType = strMBType;
@@ -810,31 +810,29 @@ namespace PribeVia
             return s.Replace(@"[\\/:\*\?""<>\|]", string.Empty);
         }
 
-        private void moveToFolder(string strFiles, string strPath, string acctFolderPath)
+        private void mergeFiles(string searchPattern, string folderPath, string mergedFilePath)
         {
 
-            string[] directories = System.IO.Directory.GetFiles(strPath, strFiles);
-            Console.WriteLine(@"File Count {0}", directories.Length);
-            using (StreamWriter sw = File.AppendText(acctFolderPath))
+            string[] files = Directory.GetFiles(folderPath, searchPattern);
+            Console.WriteLine(@"File Count {0}", files.Length);
+            using (StreamWriter sw = File.AppendText(mergedFilePath))
             {
-                foreach (string strdir in directories)
+                foreach (string file in files)
                 {
-                    string FilesDta;
-                    FilesDta = System.IO.File.ReadAllText(strdir);
-                    sw.WriteLine(FilesDta);
+                    sw.WriteLine(File.ReadAllText(file));
                     sw.WriteLine();
                     if (pbarExportStatus.InvokeRequired)
                     {
                         MethodInvoker MI = delegate
                         {
-                            lblExportStatus.Text = "Moving... " + strdir;
+                            lblExportStatus.Text = "Moving... " + file;
                             lblExportStatus.Refresh();
                         };
                         pbarExportStatus.Invoke(MI);
                     }
                     else
                     {
-                        lblExportStatus.Text = "Moving... " + strdir;
+                        lblExportStatus.Text = "Moving... " + file;
                         lblExportStatus.Refresh();
                     }
                 }
@@ -931,7 +929,7 @@ namespace PribeVia
                     MapiContact myContact;
 
                     CreateNewPSTFile(getPSTPath(), DestinationStoreName);
-                    CreatedFolderType(@"IncrediMailContactPST\Contact", @"Contact");
+                    CreatePstFolderPath(@"IncrediMailContactPST\Contact", @"Contact");
                     folderInfo = CreateTopStructure(@"IncrediMailContactPST\Contact");
                     if (pbarExportStatus.InvokeRequired)
                     {
@@ -1132,7 +1130,7 @@ namespace PribeVia
 
                     if (cbSaveAsVCards.Checked)
                     {
-                        moveToFolder(@"*.vcf", saveLocPath2, Path.Combine(FolderPath, @"IncrediMail_Contacts.vcf"));
+                        mergeFiles(@"*.vcf", saveLocPath2, Path.Combine(FolderPath, @"IncrediMail_Contacts.vcf"));
                     }
                 }
             }
@@ -1379,20 +1377,17 @@ namespace PribeVia
                 return local_FPath;
             }
         }
-        private static void createCtctItem(Microsoft.Exchange.WebServices.Data.FolderId CinboxFolderId, MapiContact itemcontactdata)
+        private static void createContactItem(Microsoft.Exchange.WebServices.Data.FolderId folderId, MapiContact myContact)
         {
             try
             {
                 Microsoft.Exchange.WebServices.Data.Contact contactItem = new Microsoft.Exchange.WebServices.Data.Contact(service);
-                MapiContact myContact = new MapiContact();
                 Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry CompanyAddrEntry = new Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry();
                 Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry HomeAddrEntry = new Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry();
                 Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry OtherAddrEntry = new Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry();
                 Microsoft.Exchange.WebServices.Data.EmailAddress ctct1sddr = new Microsoft.Exchange.WebServices.Data.EmailAddress();
                 Microsoft.Exchange.WebServices.Data.EmailAddress ctct2sddr = new Microsoft.Exchange.WebServices.Data.EmailAddress();
                 Microsoft.Exchange.WebServices.Data.EmailAddress ctct3Addr = new Microsoft.Exchange.WebServices.Data.EmailAddress();
-
-                myContact = itemcontactdata;
 
                 string displayName = myContact.NameInfo.DisplayName;
 
@@ -1856,7 +1851,7 @@ namespace PribeVia
 
                 try
                 {
-                    contactItem.Save(CinboxFolderId);
+                    contactItem.Save(folderId);
                 }
                 catch (Exception)
                 {
@@ -1870,7 +1865,7 @@ namespace PribeVia
             }
         }
 
-        private void releaseVCContactEWS(string messageClass, MapiContact myContact)
+        private void exportContactToEws(string messageClass, MapiContact myContact)
         {
             try
             {
@@ -1880,7 +1875,7 @@ namespace PribeVia
                     {
                         if (messageClass == @"IPM.Contact" || messageClass == @"MBX")
                         {
-                            createCtctItem(destFolderEWS.Id, myContact);
+                            createContactItem(destFolderEWS.Id, myContact);
                         }
                     }
                     catch (Exception)
@@ -1913,7 +1908,7 @@ namespace PribeVia
                 foreach (System.Data.DataRow items in IncrediMailContactTable.Rows)
                 {
                     myContact = GetMapiContact(items);
-                    releaseVCContactEWS(myContact.MessageClass, myContact);
+                    exportContactToEws(myContact.MessageClass, myContact);
                     if (pbarExportStatus.InvokeRequired)
                     {
                         MethodInvoker MI = delegate
@@ -1964,19 +1959,19 @@ namespace PribeVia
             }
         }
 
-        private void configureEWSBeforeEvent()
+        private void configureEWS()
         {
             try
             {
                 service = null;
-                bStatus = setEWSServiceExpRev(ewsUser, ewsPass, ewsServer);
+                bStatus = setEWSService(ewsUser, ewsPass, ewsServer);
             }
             catch
             {
 
             }
         }
-        private bool setEWSServiceExpRev(string username, string password, string ewsURL)
+        private bool setEWSService(string username, string password, string server)
         {
             bStatus = false;
             try
@@ -2001,11 +1996,11 @@ namespace PribeVia
                 }
                 if (ewsMode == "MBX")
                 {
-                    ExchangeVersion exchageVersion = getExchangeVersion2(ewsVersion);
+                    ExchangeVersion exchageVersion = getExchangeVersion(ewsVersion);
                     service = new ExchangeService(exchageVersion);
                     service.UseDefaultCredentials = false;
                     service.Credentials = new WebCredentials(username, password);
-                    service.Url = new Uri("https://" + ewsURL + @"/EWS/Exchange.asmx");
+                    service.Url = new Uri("https://" + server + @"/EWS/Exchange.asmx");
                     new Microsoft.Exchange.WebServices.Data.Mailbox(username);
                     try
                     {
@@ -2028,7 +2023,7 @@ namespace PribeVia
             }
             return bStatus;
         }
-        private static ExchangeVersion getExchangeVersion2(string ewsVersion)
+        private static ExchangeVersion getExchangeVersion(string ewsVersion)
         {
             ExchangeVersion getExchageVersion = ExchangeVersion.Exchange2007_SP1;
             if (ewsVersion == "Exchange2007_SP1")
@@ -2063,16 +2058,16 @@ namespace PribeVia
             return getExchageVersion;
         }
 
-        private void connectEWSAfterTest(string text1, string text2, string exchVersion, string server)
+        private void connectEWS(string user, string password, string exchVersion, string server)
         {
-            ewsUser = text1;
-            ewsPass = text2;
+            ewsUser = user;
+            ewsPass = password;
             ewsVersion = exchVersion;
             ewsServer = server;
             bStatus = false;
             error = "";
             Thread thrEWS;
-            thrEWS = new Thread(new ThreadStart(configureEWSBeforeEvent));
+            thrEWS = new Thread(new ThreadStart(configureEWS));
             thrEWS.Start();
             while (thrEWS.IsAlive)
             {
@@ -2107,7 +2102,7 @@ namespace PribeVia
                     }
                     lblCredentialStatus.Visible = true;
                     lblCredentialStatus.Text = "Checking Credentials...";
-                    connectEWSAfterTest(txtEmailID.Text, txtAppPass.Text, cbExchangeVersion.Text, "");
+                    connectEWS(txtEmailID.Text, txtAppPass.Text, cbExchangeVersion.Text, "");
                     if (bStatus)
                     {
                         lblCredentialStatus.Text = "Credentials are ok";
@@ -2159,7 +2154,7 @@ namespace PribeVia
                 else
                 {
                     lblCredentialStatus.Text = "Checking Credentials...";
-                    connectEWSAfterTest(txtEmailID.Text, txtAppPass.Text, cbExchangeVersion.Text, txtServer.Text);
+                    connectEWS(txtEmailID.Text, txtAppPass.Text, cbExchangeVersion.Text, txtServer.Text);
                     if (bStatus)
                     {
                         lblCredentialStatus.Text = "Credentials are ok";
