@@ -512,14 +512,11 @@ namespace PribeVia
         }
         private void btnBrowse_Click(object sender, EventArgs e)
         {
-            DialogResult dlg;
-
             FolderBrowserDialog fb = new FolderBrowserDialog();
-            dlg = fb.ShowDialog();
-            if (dlg == DialogResult.OK)
+            if (fb.ShowDialog() == DialogResult.OK)
             {
                 //save the location
-                FolderPath = fb.SelectedPath.ToString();
+                FolderPath = fb.SelectedPath;
                 if (FolderPath != "")
                 {
                     txtSaveLocPath.Text = FolderPath;
@@ -1157,7 +1154,7 @@ namespace PribeVia
                         System.Diagnostics.Process.Start(FolderPath);
                         pbarExportStatus.Value = 0;
                         btnStartExporting.Text = "&Start Exporting";
-                        lblExportStatus.Text = string.Format("Export Status");
+                        lblExportStatus.Text = "Export Status";
                     };
                     pbarExportStatus.Invoke(MI);
                 }
@@ -1166,7 +1163,7 @@ namespace PribeVia
                     System.Diagnostics.Process.Start(FolderPath);
                     pbarExportStatus.Value = 0;
                     btnStartExporting.Text = "&Start Exporting";
-                    lblExportStatus.Text = string.Format("Export Status");
+                    lblExportStatus.Text = "Export Status";
                 }
             }
         }
@@ -1291,21 +1288,21 @@ namespace PribeVia
                 {
                     mbFolderType = "Contact";
                 }
-                var inboxFolderId = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, Microsoft.Exchange.WebServices.Data.WellKnownFolderName.MsgFolderRoot);
+                var parentFolder = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, Microsoft.Exchange.WebServices.Data.WellKnownFolderName.MsgFolderRoot);
                 foreach (string dir in directories)
                 {
                     if (!string.IsNullOrEmpty(dir) && service != null)
                     {
                         try
                         {
-                            var folder2 = service.FindFolders(inboxFolderId.Id, new Microsoft.Exchange.WebServices.Data.FolderView(Int32.MaxValue));
+                            var folder2 = service.FindFolders(parentFolder.Id, new Microsoft.Exchange.WebServices.Data.FolderView(Int32.MaxValue));
                             Boolean bfind = false;
                             foreach (var folder3 in folder2)
                             {
                                 if (folder3.DisplayName == dir)
                                 {
                                     bfind = true;
-                                    inboxFolderId = folder3;
+                                    parentFolder = folder3;
                                 }
                             }
                             if (!bfind)
@@ -1344,8 +1341,8 @@ namespace PribeVia
                                 Microsoft.Exchange.WebServices.Data.Folder folder = new Microsoft.Exchange.WebServices.Data.Folder(service);
                                 folder.DisplayName = dir;
                                 folder.FolderClass = "IPF." + mbFolderType;
-                                folder.Save(inboxFolderId.Id);
-                                inboxFolderId = folder;
+                                folder.Save(parentFolder.Id);
+                                parentFolder = folder;
                             }
                         }
                         catch (Exception)
@@ -1353,7 +1350,7 @@ namespace PribeVia
                         }
                     }
                 }
-                return inboxFolderId;
+                return parentFolder;
             }
             catch (Exception)
             {
@@ -1364,17 +1361,13 @@ namespace PribeVia
 
         private Microsoft.Exchange.WebServices.Data.Folder GetEwsFolder(string FolderPath2, string mbFolderType)
         {
-            Microsoft.Exchange.WebServices.Data.Folder local_FPath = null;
-
             try
             {
-                local_FPath = CreateEwsFolderPath(FolderPath2, mbFolderType);
-                return local_FPath;
+                return CreateEwsFolderPath(FolderPath2, mbFolderType);
             }
             catch (Exception)
             {
-                local_FPath = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, Microsoft.Exchange.WebServices.Data.WellKnownFolderName.Inbox);
-                return local_FPath;
+                return Microsoft.Exchange.WebServices.Data.Folder.Bind(service, Microsoft.Exchange.WebServices.Data.WellKnownFolderName.Inbox);
             }
         }
         private static void createContactItem(Microsoft.Exchange.WebServices.Data.FolderId folderId, MapiContact myContact)
@@ -1385,9 +1378,9 @@ namespace PribeVia
                 Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry CompanyAddrEntry = new Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry();
                 Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry HomeAddrEntry = new Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry();
                 Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry OtherAddrEntry = new Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry();
-                Microsoft.Exchange.WebServices.Data.EmailAddress ctct1sddr = new Microsoft.Exchange.WebServices.Data.EmailAddress();
-                Microsoft.Exchange.WebServices.Data.EmailAddress ctct2sddr = new Microsoft.Exchange.WebServices.Data.EmailAddress();
-                Microsoft.Exchange.WebServices.Data.EmailAddress ctct3Addr = new Microsoft.Exchange.WebServices.Data.EmailAddress();
+                Microsoft.Exchange.WebServices.Data.EmailAddress Email1Entry = new Microsoft.Exchange.WebServices.Data.EmailAddress();
+                Microsoft.Exchange.WebServices.Data.EmailAddress Email2Entry = new Microsoft.Exchange.WebServices.Data.EmailAddress();
+                Microsoft.Exchange.WebServices.Data.EmailAddress Email3Entry = new Microsoft.Exchange.WebServices.Data.EmailAddress();
 
                 string displayName = myContact.NameInfo.DisplayName;
 
@@ -1451,11 +1444,11 @@ namespace PribeVia
                         contactItem.Profession = profession;
                     }
 
-                    string subject = myContact.ProfessionalInfo.Title;
+                    string jobTitle = myContact.ProfessionalInfo.Title;
 
-                    if (!string.IsNullOrEmpty(subject))
+                    if (!string.IsNullOrEmpty(jobTitle))
                     {
-                        contactItem.JobTitle = subject;
+                        contactItem.JobTitle = jobTitle;
                     }
 
                     string assistant = myContact.ProfessionalInfo.Assistant;
@@ -1626,7 +1619,7 @@ namespace PribeVia
 
                     if (!string.IsNullOrEmpty(Email1DisplayName))
                     {
-                        ctct1sddr.Name = Email1DisplayName;
+                        Email1Entry.Name = Email1DisplayName;
 
                         bEmail1 = true;
                     }
@@ -1635,7 +1628,7 @@ namespace PribeVia
 
                     if (!string.IsNullOrEmpty(Email1Address))
                     {
-                        ctct1sddr.Address = Email1Address;
+                        Email1Entry.Address = Email1Address;
 
                         bEmail1 = true;
                     }
@@ -1645,7 +1638,7 @@ namespace PribeVia
 
                     if (!string.IsNullOrEmpty(Email2DisplayName))
                     {
-                        ctct2sddr.Name = Email2DisplayName;
+                        Email2Entry.Name = Email2DisplayName;
 
                         bEmail2 = true;
                     }
@@ -1654,7 +1647,7 @@ namespace PribeVia
 
                     if (!string.IsNullOrEmpty(Email2Address))
                     {
-                        ctct2sddr.Address = Email2Address;
+                        Email2Entry.Address = Email2Address;
 
                         bEmail2 = true;
                     }
@@ -1664,7 +1657,7 @@ namespace PribeVia
 
                     if (!string.IsNullOrEmpty(Email3DisplayName))
                     {
-                        ctct3Addr.Name = Email3DisplayName;
+                        Email3Entry.Name = Email3DisplayName;
 
                         bEmail3 = true;
                     }
@@ -1673,24 +1666,24 @@ namespace PribeVia
 
                     if (!string.IsNullOrEmpty(Email3Address))
                     {
-                        ctct3Addr.Address = Email3Address;
+                        Email3Entry.Address = Email3Address;
 
                         bEmail3 = true;
                     }
 
                     if (bEmail1)
                     {
-                        contactItem.EmailAddresses[Microsoft.Exchange.WebServices.Data.EmailAddressKey.EmailAddress1] = ctct1sddr;
+                        contactItem.EmailAddresses[Microsoft.Exchange.WebServices.Data.EmailAddressKey.EmailAddress1] = Email1Entry;
                     }
 
                     if (bEmail2)
                     {
-                        contactItem.EmailAddresses[Microsoft.Exchange.WebServices.Data.EmailAddressKey.EmailAddress2] = ctct2sddr;
+                        contactItem.EmailAddresses[Microsoft.Exchange.WebServices.Data.EmailAddressKey.EmailAddress2] = Email2Entry;
                     }
 
                     if (bEmail3)
                     {
-                        contactItem.EmailAddresses[Microsoft.Exchange.WebServices.Data.EmailAddressKey.EmailAddress3] = ctct3Addr;
+                        contactItem.EmailAddresses[Microsoft.Exchange.WebServices.Data.EmailAddressKey.EmailAddress3] = Email3Entry;
                     }
 
                 }
@@ -1946,7 +1939,7 @@ namespace PribeVia
                     pbarExportStatus.Value = 0;
                     btnStartExporting.Enabled = true;
                     btnStartExporting.Text = "&Start Exporting";
-                    lblExportStatus.Text = string.Format("Export Status");
+                    lblExportStatus.Text = "Export Status";
                 };
                 pbarExportStatus.Invoke(MI);
             }
@@ -1955,7 +1948,7 @@ namespace PribeVia
                 pbarExportStatus.Value = 0;
                 btnStartExporting.Enabled = true;
                 btnStartExporting.Text = "&Start Exporting";
-                lblExportStatus.Text = string.Format("Export Status");
+                lblExportStatus.Text = "Export Status";
             }
         }
 
@@ -1996,8 +1989,8 @@ namespace PribeVia
                 }
                 if (ewsMode == "MBX")
                 {
-                    ExchangeVersion exchageVersion = getExchangeVersion(ewsVersion);
-                    service = new ExchangeService(exchageVersion);
+                    ExchangeVersion exchangeVersion = getExchangeVersion(ewsVersion);
+                    service = new ExchangeService(exchangeVersion);
                     service.UseDefaultCredentials = false;
                     service.Credentials = new WebCredentials(username, password);
                     service.Url = new Uri("https://" + server + @"/EWS/Exchange.asmx");
@@ -2025,37 +2018,37 @@ namespace PribeVia
         }
         private static ExchangeVersion getExchangeVersion(string ewsVersion)
         {
-            ExchangeVersion getExchageVersion = ExchangeVersion.Exchange2007_SP1;
+            ExchangeVersion exchangeVersion = ExchangeVersion.Exchange2007_SP1;
             if (ewsVersion == "Exchange2007_SP1")
             {
-                getExchageVersion = ExchangeVersion.Exchange2007_SP1;
+                exchangeVersion = ExchangeVersion.Exchange2007_SP1;
             }
             else if (ewsVersion == "Exchange2010")
             {
-                getExchageVersion = ExchangeVersion.Exchange2010;
+                exchangeVersion = ExchangeVersion.Exchange2010;
             }
             else if (ewsVersion == "Exchange2010_SP1")
             {
-                getExchageVersion = ExchangeVersion.Exchange2010_SP1;
+                exchangeVersion = ExchangeVersion.Exchange2010_SP1;
             }
             else if (ewsVersion == "Exchange2010_SP2")
             {
-                getExchageVersion = ExchangeVersion.Exchange2010_SP2;
+                exchangeVersion = ExchangeVersion.Exchange2010_SP2;
             }
             else if (ewsVersion == "Exchange2013")
             {
-                getExchageVersion = ExchangeVersion.Exchange2013;
+                exchangeVersion = ExchangeVersion.Exchange2013;
             }
             else if (ewsVersion == "Exchange2013_SP1")
             {
-                getExchageVersion = ExchangeVersion.Exchange2013_SP1;
+                exchangeVersion = ExchangeVersion.Exchange2013_SP1;
             }
             else
             {
-                getExchageVersion = ExchangeVersion.Exchange2010_SP1;
+                exchangeVersion = ExchangeVersion.Exchange2010_SP1;
             }
 
-            return getExchageVersion;
+            return exchangeVersion;
         }
 
         private void connectEWS(string user, string password, string exchVersion, string server)
