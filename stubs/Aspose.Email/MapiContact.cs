@@ -11,13 +11,6 @@ namespace Aspose.Email.Mapi
 
     public class MapiContactNamePropertySet
     {
-        public MapiContactNamePropertySet() { }
-        public MapiContactNamePropertySet(string givenName, string middleName, string surname)
-        {
-            GivenName = givenName;
-            MiddleName = middleName;
-            Surname = surname;
-        }
         public string GivenName { get; set; }
         public string MiddleName { get; set; }
         public string Surname { get; set; }
@@ -102,7 +95,7 @@ namespace Aspose.Email.Mapi
 
     public class MapiContact
     {
-        public MapiContactNamePropertySet NameInfo { get; set; } = new MapiContactNamePropertySet();
+        public MapiContactNamePropertySet NameInfo { get; } = new MapiContactNamePropertySet();
         public MapiContactElectronicAddressPropertySet ElectronicAddresses { get; } = new MapiContactElectronicAddressPropertySet();
         public MapiContactPhysicalAddressPropertySet PhysicalAddresses { get; } = new MapiContactPhysicalAddressPropertySet();
         public MapiContactTelephonePropertySet Telephones { get; } = new MapiContactTelephonePropertySet();
