@@ -73,7 +73,7 @@ namespace IncrediMailContactConverter.Tests
         }
 
         [Fact]
-        public void SingleVcfEmail_SendsTheContactsByAddressAndAppPassword()
+        public void SingleVcfEmail_SendsTheContactsByAddressAndAppPassword_ThenStartExportingExportsAgain()
         {
             using (Ui ui = new Ui())
             using (ExchangeServer server = new ExchangeServer(ui))
@@ -82,6 +82,13 @@ namespace IncrediMailContactConverter.Tests
                 ui.Get<TextBox>("txtEmailID").Text = "ann@example.com";
                 ui.Get<TextBox>("txtAppPass").Text = "secret";
                 SendToMailbox(ui, server);
+
+                ui.Get<RadioButton>("rdOutlookPst").Checked = true;
+                ui.Set("FolderPath", ui.Folder);
+                ui.Click("btnStartExporting");
+                Assert.False(ui.Form.IsDisposed);
+                ui.WaitFor(() => ui.Get<Button>("btnStartExporting").Enabled);
+                Assert.True(File.Exists(Path.Combine(ui.Folder, "IncrediMail_Contacts.pst")));
             }
         }
 

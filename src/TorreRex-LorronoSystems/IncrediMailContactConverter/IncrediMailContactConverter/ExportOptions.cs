@@ -583,7 +583,7 @@ namespace PribeVia
                 MessageBox.Show("Browse location to save exported files from Browse button", Product.pd_title);
                 return;
             }
-            if (btnStartExporting.Text == @"Start Exporting")
+            if (btnStartExporting.Text.Replace(@"&", "") == @"Start Exporting")
             {
                 if (SoftwareAs != "Premium")
                 {
