@@ -53,8 +53,10 @@ namespace IncrediMailContactConverter.Tests
             }
         }
 
+        // Clicks Create PST File twice: the second click comes while the export runs, and starts no second one.
         static void SendToMailbox(Ui ui, ExchangeServer server)
         {
+            ui.Click("btnCreatePSTFile");
             ui.Click("btnCreatePSTFile");
             ui.WaitFor(() => ui.Get<Button>("btnStartExporting").Enabled);
             Assert.Empty(ui.Messages);

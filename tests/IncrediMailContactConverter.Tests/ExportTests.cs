@@ -62,15 +62,17 @@ namespace IncrediMailContactConverter.Tests
         }
 
         [Fact]
-        public void StartExporting_WarnsOfTheTrial_AndExportsTenContacts()
+        public void StartExporting_WarnsOfTheTrial_AndExportsTenContacts_OnceWhileItRuns()
         {
             using (Ui ui = new Ui())
             {
                 string pst = Path.Combine(ui.Folder, "IncrediMail_Contacts.pst");
                 ui.Set("FolderPath", ui.Folder);
                 ui.Click("btnStartExporting");
-                ui.WaitFor(() => File.Exists(pst) && File.ReadAllText(pst).Contains("END:VCARD"));
+                ui.Click("btnStartExporting");
+                ui.WaitFor(() => ui.Get<Button>("btnStartExporting").Enabled);
                 Assert.Equal(new[] { "50 records will only export in case of Trial Version..." }, ui.Messages);
+                Assert.Equal(new[] { pst }, Directory.GetFiles(ui.Folder, "*.pst"));
                 Assert.Equal(10, Count(File.ReadAllText(pst), "BEGIN:VCARD"));
             }
         }

@@ -591,6 +591,8 @@ namespace PribeVia
                 }
                 BackgroundWorker exportThread = new BackgroundWorker();
                 exportThread.DoWork += new DoWorkEventHandler(exportContactThread_DoWork);
+                exportThread.RunWorkerCompleted += delegate { btnStartExporting.Enabled = true; };
+                btnStartExporting.Enabled = false;
                 exportThread.RunWorkerAsync();
             }
             else
@@ -2104,6 +2106,8 @@ namespace PribeVia
                         {
                             System.ComponentModel.BackgroundWorker exportThread = new System.ComponentModel.BackgroundWorker();
                             exportThread.DoWork += new DoWorkEventHandler(exportToExchangeThread_DoWork);
+                            exportThread.RunWorkerCompleted += delegate { btnCreatePSTFile.Enabled = true; };
+                            btnCreatePSTFile.Enabled = false;
                             exportThread.RunWorkerAsync();
                         }
                         catch (System.Exception)
@@ -2156,6 +2160,8 @@ namespace PribeVia
                         {
                             System.ComponentModel.BackgroundWorker exportThread = new System.ComponentModel.BackgroundWorker();
                             exportThread.DoWork += new DoWorkEventHandler(exportToExchangeThread_DoWork);
+                            exportThread.RunWorkerCompleted += delegate { btnCreatePSTFile.Enabled = true; };
+                            btnCreatePSTFile.Enabled = false;
                             exportThread.RunWorkerAsync();
                         }
                         catch (System.Exception)
