@@ -806,7 +806,7 @@ namespace PribeVia
         string processContactName(string s)
         {
             s = s.Replace(@"/", "");
-            return s.Replace(@"[\\/:\*\?""<>\|]", string.Empty);
+            return System.Text.RegularExpressions.Regex.Replace(s, @"[\\/:\*\?""<>\|]", string.Empty);
         }
 
         private void mergeFiles(string searchPattern, string folderPath, string mergedFilePath)
