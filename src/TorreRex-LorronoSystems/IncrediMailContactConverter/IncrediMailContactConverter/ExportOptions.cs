@@ -1349,13 +1349,15 @@ namespace PribeVia
                         }
                         catch (Exception)
                         {
+                            throw;
                         }
                     }
                 }
                 return parentFolder;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
                 return null;
             }
 
